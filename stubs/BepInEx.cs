@@ -54,7 +54,7 @@ namespace BepInEx.Configuration
             string section = "";
             foreach (var line in File.Exists(path) ? File.ReadAllLines(path) : [])
                 if (line.StartsWith('[')) section = line.Trim('[', ']');
-                else if (!line.StartsWith('#') && line.Contains('=')) _read[section + line.Split('=')[0].Trim()] = line.Split('=')[1].Trim();
+                else if (!line.StartsWith('#') && line.Split('=', 2) is [var key, var value]) _read[section + key.Trim()] = value.Trim();
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
