@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;
+using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 
@@ -14,7 +15,7 @@ namespace QuickRespawn
         public const string NAME = "Quick Respawn";
         public const string VERSION = "1.0.0";
 
-        public static global::BepInEx.Logging.ManualLogSource Log;
+        public static ManualLogSource Log;
 
         public static ConfigEntry<float> DeathDelay;
         public static ConfigEntry<float> LoadWait;
