@@ -27,7 +27,7 @@ namespace QuickRespawn
 
         private float _confirmUntil = -1f;
         private float _holdStart = -1f;
-        private bool _cmd;
+        private bool _commandAdded;
         private float _readyAt;
 
         private void Awake()
@@ -62,10 +62,10 @@ namespace QuickRespawn
             if (Player.m_localPlayer == null) { _holdStart = -1f; return; }
 
             // Registers the command only once, on the first frame that has a local player. If
-            // registration throws, _cmd stays true and it is not tried again.
-            if (!_cmd)
+            // registration throws, _commandAdded stays true and it is not tried again.
+            if (!_commandAdded)
             {
-                _cmd = true;
+                _commandAdded = true;
                 try
                 {
                     new Terminal.ConsoleCommand("quickdeath", "kill your own character (type it twice to confirm)",
