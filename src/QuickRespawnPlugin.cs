@@ -22,7 +22,7 @@ namespace QuickRespawn
         public static ConfigEntry<float> QuickDeathCooldown;
         public static ConfigEntry<float> HoldSeconds;
         public static ConfigEntry<bool> QuickDeathOn;
-        public static ConfigEntry<bool> NotNearEnemies;
+        public static ConfigEntry<bool> NotWhileEnemiesAware;
         public static ConfigEntry<KeyCode> QuickDeathKey;
 
         private float _confirmUntil = -1f;
@@ -45,7 +45,7 @@ namespace QuickRespawn
                 "How long the key must be held.");
             QuickDeathCooldown = Config.Bind("Quick death", "CooldownSeconds", 600f,
                 "Time between quick deaths, so it is not a free trip home every minute.");
-            NotNearEnemies = Config.Bind("Quick death", "NotWhileEnemiesAware", false,
+            NotWhileEnemiesAware = Config.Bind("Quick death", "NotWhileEnemiesAware", false,
                 "Refuse while enemies are aware of you (stops using it to escape a losing fight).");
 
             // With no graphics device there is nothing to patch, so a headless server skips
@@ -116,7 +116,7 @@ namespace QuickRespawn
             // _readyAt starts at 0, so the first quick death is never held back by the cooldown.
             float wait = _readyAt - Time.unscaledTime;
             if (wait > 0f) { Tell(ctx, "Quick death is ready again in " + Mathf.CeilToInt(wait) + " s."); return; }
-            if (NotNearEnemies.Value && (p.IsTargeted() || p.IsSensed())) { Tell(ctx, "Not while enemies are aware of you."); return; }
+            if (NotWhileEnemiesAware.Value && (p.IsTargeted() || p.IsSensed())) { Tell(ctx, "Not while enemies are aware of you."); return; }
             if (p.IsTeleporting() || p.InBed()) { Tell(ctx, "You can't do that right now."); return; }
 
             // The cooldown starts only after every refusal check has passed. A negative

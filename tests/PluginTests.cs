@@ -107,7 +107,7 @@ public class PluginTests
         QuickRespawnPlugin.QuickDeathOn.Value = false;
         Assert.False(TypedTwiceKills());
         QuickRespawnPlugin.QuickDeathOn.Value = true;
-        QuickRespawnPlugin.NotNearEnemies.Value = true;
+        QuickRespawnPlugin.NotWhileEnemiesAware.Value = true;
         Player.m_localPlayer.m_sensed = true;
         Assert.False(TypedTwiceKills());
         Player.m_localPlayer.m_inBed = true;
